@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Windows.Forms;
+
+namespace Quidic {
+	class ConfigFileManager : IDisposable {
+
+		private AppConfig appConfigObj;
+		public AppConfig AppConfigObj {
+			get { return appConfigObj; }
+			set { appConfigObj = value; }
+		}
+
+		public ConfigFileManager(Quidic quidicObj) {
+			SoapFormatter formatter = new SoapFormatter();
+			try {
+				using (FileStream fileStream = new FileStream("Config.xml", FileMode.Open, FileAccess.Read, FileShare.Read)) {
+					appConfigObj = (AppConfig)formatter.Deserialize(fileStream);
+					appConfigObj.QuidicObj = quidicObj;
+					foreach (Command commandObj in appConfigObj.ListCommandObj) {
+						commandObj.QuidicObj = quidicObj;
+					}
+				}
+			} catch (FileNotFoundException) {
+				this.appConfigObj = new AppConfig(quidicObj);
+			} catch (IOException ex) {
+				MessageBox.Show(ex.Message, "例外");
+				this.appConfigObj = new AppConfig(quidicObj);
+			} catch (SerializationException ex) {
+				MessageBox.Show(ex.Message, "例外");
+				this.appConfigObj = new AppConfig(quidicObj);
+			} catch (SystemException ex) {
+				MessageBox.Show(ex.Message, "未知の例外");
+				this.appConfigObj = new AppConfig(quidicObj);
+			}
+		}
+
+#region IDisposable Support
+
+		private bool disposed;
+
+		~ConfigFileManager() {
+			this.Dispose();
+		}
+
+		protected virtual void Dispose(bool disposing) {
+			if (this.disposed) {
+				return;
+			}
+
+			SoapFormatter formatter = new SoapFormatter();
+			using (Stream stream = new FileStream("Config.xml", FileMode.Create)) {
+				formatter.Serialize(stream, this.appConfigObj);
+			}
+			GC.SuppressFinalize(this);
+
+			disposed = true;
+		}
+		public void Dispose() {
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+#endregion
+
+	}
+}

@@ -1,0 +1,231 @@
+using Patagames.Ocr;
+using Patagames.Ocr.Enums;
+using Quidic.Ipc;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Linq;
+using System.Windows.Forms;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Security.Cryptography;
+using System.Threading;
+
+namespace Quidic
+{
+    class IpcServer : IDisposable
+    {
+        private RemoteObject remoteObjectObj;
+        private Mutex mtx;
+
+        public IpcServer()
+        {
+            mtx = new Mutex(false, "quid_mem");
+
+            string portName = "quid_mem";
+            var dic = new Dictionary<string, string>();
+            dic["portName"] = portName;
+            var binaryServerFormatterSinkProvider = new BinaryServerFormatterSinkProvider();
+            binaryServerFormatterSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
+            ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Ipc.IpcChannel(dic, null, binaryServerFormatterSinkProvider), true);
+            this.remoteObjectObj = new RemoteObject();
+            RemotingServices.Marshal(this.remoteObjectObj, "remoteObj", typeof(RemoteObject));
+        }
+
+        public void SendSearch(string str)
+        {
+            try
+            {
+                mtx.WaitOne();
+
+                // 古いデータを削除
+                remoteObjectObj.ListMessage.RemoveAll(s => { return (DateTime.Now - DateTime.FromBinary(s.Dt)).TotalSeconds > 10; });
+
+                // 更新
+                RemoteObject.Message msg = new RemoteObject.Message();
+                msg.Dt = DateTime.Now.ToBinary();
+                msg.Enable = true;
+                msg.SenderName = "Quidic";
+                Version ver = new Version();
+                msg.SenderVer = ver.MajorVer * 100 + ver.MinorVer;
+
+                // Dictionary
+                msg.dic.Add("method", "search");
+                msg.dic.Add("keyword", str);
+
+                // 要素追加
+                remoteObjectObj.ListMessage.Add(msg);
+
+                // 更新時間
+                remoteObjectObj.lastUpdateTime = msg.Dt;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message, "Quidic 例外");
+            }
+            finally
+            {
+                mtx.ReleaseMutex();         
+            }
+        }
+
+        #region IDisposable Support
+        ~IpcServer()
+        {
+            Dispose(false);
+        }
+
+        private bool disposed = false; // 重複する呼び出しを検出するには
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposed)
+                return;
+
+            if (disposing)
+            {
+                mtx.Dispose();
+            }
+
+            disposed = true;
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+
+            GC.SuppressFinalize(this);
+        }
+        #endregion
+    }
+
+    [Serializable]
+    class KeyCombination : ISerializable
+    {
+        public List<Keys> listKey = null;
+
+        public KeyCombination()
+        {
+            listKey = new List<Keys>();
+        }
+
+        public KeyCombination(List<Keys> listKey)
+        {
+            this.listKey = listKey;
+        }
+
+        public KeyCombination Clone()
+        {
+            return new KeyCombination(new List<Keys>(this.listKey));
+        }
+
+        public bool KeyDown(Keys key)
+        {
+            foreach (var k in listKey)
+            {
+                if (key == k) return false;
+            }
+
+            listKey.Add(key);
+            return true;
+        }
+
+        public bool KeyUp(Keys key)
+        {
+            return listKey.Remove(key);
+        }
+
+        public string GetString()
+        {
+            string str = "";
+            bool bLoop = true;
+            foreach (var k in listKey)
+            {
+                if (bLoop == true)
+                {
+                    str = k.ToString();
+                    bLoop = false;
+                    continue;
+                }
+
+                str += " + " + k.ToString();
+            }
+            return str;
+        }
+
+        public static bool operator ==(KeyCombination obj1, KeyCombination obj2)
+        {
+            if (obj1.listKey.Count != obj2.listKey.Count)
+                return false;
+
+            foreach (var k1 in obj1.listKey)
+            {
+                bool bFind = false;
+                foreach (var k2 in obj2.listKey)
+                {
+                    if (k1 == k2)
+                    {
+                        bFind = true;
+                        break;
+                    }
+                }
+                if (bFind == false)
+                    return false;
+            }
+            return true;
+        }
+
+        public static bool operator !=(KeyCombination obj1, KeyCombination obj2)
+        {
+            return !(obj1 == obj2);
+        }
+
+        public override bool Equals(object obj)
+        {
+            // nullまたは同じ型でない場合はfalse
+            if (obj == null || this.GetType() != obj.GetType())
+            {
+                return false;
+            }
+
+            // 同じ値を持つかどうかを比較
+            return this == (KeyCombination)obj;
+        }
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            List<string> listStr = new List<string>();
+            foreach (var item in listKey)    // ToString
+            {
+                listStr.Add(item.ToString());
+            }
+
+            // GetObjectData()メソッドでListのバックアップ
+            info.AddValue("listStr_num", listStr.Count);
+            for (int i = 0; i < listStr.Count; i++)
+                info.AddValue("listStr" + i, listStr[i]);
+        }
+
+        public KeyCombination(SerializationInfo info, StreamingContext context)
+        {
+            // 値を取り出すと同時にListのコンストラクタで必要な型にキャストする
+            List<string> listStr = new List<string>();
+            int num = (int)info.GetValue("listStr_num", typeof(int));
+            for (int i = 0; i < num; i++) 
+                listStr.Add((string)info.GetValue("listStr" + i, typeof(string)));
+
+            // 取得した値からList構築
+            listKey = new List<Keys>();
+            foreach (var item in listStr)
+            {
+                listKey.Add((Keys)Enum.Parse(typeof(Keys), item));
+            }
+        }
+    }
+}
