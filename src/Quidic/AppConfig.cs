@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Patagames.Ocr;
-using Quidic.Properties;
 using System.Runtime.Serialization;
 
 namespace Quidic {
@@ -247,7 +246,7 @@ namespace Quidic {
 		#endregion コンストラクタ
 
 		#region クリック時刻トラッキングの有効・無効を設定
-		private void SetMouseTracker() {
+		public void SetMouseTracker() {
 			// autoモードでないと肥大化するのを回避したくて無効モードを用意した
 			if (popup == ePopup.auto || popup == ePopup.auto_ACOnly || ShowMarker) {
 				quidicObj.MouseTrackerObj.Enable = true;
@@ -274,8 +273,9 @@ namespace Quidic {
 			info.AddValue("versionObj", versionObj, typeof(Version));
 			info.AddValue("rectConfigForm", rectConfigForm, typeof(Rectangle));
 			info.AddValue("configWindowState", configFormShow, typeof(bool));
-			// The enum has to be added with its type given explicitly.
-			info.AddValue("popup", popup, typeof(ePopup));		// enumはtypeを入れないとあかんかった
+			// The enum is stored by its name, as recognizeSize is: Mono's SOAP formatter reads an
+			// enum inside this object back as its default value.
+			info.AddValue("popup", popup.ToString(), typeof(string));
 			info.AddValue("popupKeyComb", popupKeyComb, typeof(KeyCombination));
 			info.AddValue("showMarker", showMarker, typeof(bool));
 			info.AddValue("markerColor", markerColor, typeof(Color));
@@ -308,7 +308,7 @@ namespace Quidic {
 					// マイナーバージョンが現在以下の場合のみ
 					rectConfigForm = (Rectangle)info.GetValue("rectConfigForm", typeof(Rectangle));
 					configFormShow = (bool)info.GetValue("configWindowState", typeof(bool));
-					popup = (ePopup)info.GetValue("popup", typeof(ePopup));
+					popup = (ePopup)Enum.Parse(typeof(ePopup), (string)info.GetValue("popup", typeof(string)));
 					popupKeyComb = (KeyCombination)info.GetValue("popupKeyComb", typeof(KeyCombination));
 					showMarker = (bool)info.GetValue("showMarker", typeof(bool));
 					markerColor = (Color)info.GetValue("markerColor", typeof(Color));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Windows.Forms;
@@ -30,6 +31,9 @@ namespace Quidic {
 				this.appConfigObj = new AppConfig(quidicObj);
 			} catch (SerializationException ex) {
 				MessageBox.Show(ex.Message, "例外");
+				this.appConfigObj = new AppConfig(quidicObj);
+			} catch (TargetInvocationException ex) {	// Mono は読み込み中の例外を包んで投げる
+				MessageBox.Show(ex.InnerException.Message, "例外");
 				this.appConfigObj = new AppConfig(quidicObj);
 			} catch (SystemException ex) {
 				MessageBox.Show(ex.Message, "未知の例外");

@@ -49,7 +49,7 @@ namespace Quidic
 
         private Quidic()
         {
-            configFileManagerObj = new ConfigFileManager(owner: this);
+            configFileManagerObj = new ConfigFileManager(quidicObj: this);
             int recognizeWidth;
             int recognizeHeight;
             // The configuration must be loaded first because the Analyzer takes its recognition
@@ -58,6 +58,7 @@ namespace Quidic
             AnalyzerObj = new Analyzer(this, recognizeWidth, recognizeHeight);
 
             mouseTrackerObj = new MouseTracker(owner: this);
+            configFileManagerObj.AppConfigObj.SetMouseTracker();
             uiObj = new UI(this);
             keyBoardObj = new KeyBoard(this);
             keyBoardObj.shortCut += new KeyBoard.EventHandler(KeyBoardObj_shortCut);
@@ -112,6 +113,15 @@ namespace Quidic
                 if (e.KeyCombination == configFileManagerObj.AppConfigObj.PopupKeyComb)
                 {
                     uiObj.PopupFormObj.ShowPopup(analyzedMessage, mouseX, mouseY, showMarkerRect);
+                }
+            }
+
+            // A command whose own shortcut was pressed runs on the word.
+            foreach (Command commandObj in configFileManagerObj.AppConfigObj.ListCommandObj)
+            {
+                if (commandObj.KeyCombination == e.KeyCombination)
+                {
+                    commandObj.Execute(analyzedMessage, mouseX, mouseY);
                 }
             }
         }

@@ -1,6 +1,6 @@
 using Patagames.Ocr;
 using Patagames.Ocr.Enums;
-using Quidic.Ipc;
+using Ipc;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -30,7 +30,7 @@ namespace Quidic
             dic["portName"] = portName;
             var binaryServerFormatterSinkProvider = new BinaryServerFormatterSinkProvider();
             binaryServerFormatterSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
-            ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Ipc.IpcChannel(dic, null, binaryServerFormatterSinkProvider), true);
+            ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Ipc.IpcChannel(dic, null, binaryServerFormatterSinkProvider), false);
             this.remoteObjectObj = new RemoteObject();
             RemotingServices.Marshal(this.remoteObjectObj, "remoteObj", typeof(RemoteObject));
         }

@@ -239,8 +239,10 @@ namespace Quidic
             if(sender== checkBoxObj[0])
             {
                 commandObj.ShowPopup = checkBoxObj[0].Checked;
-                // Rebuilding the grid updates the "●" in the button column for this row.
+                // Rebuilding the grid updates the "●" in the button column for this row, and the
+                // popup shows or drops this command's button.
                 SetDataGridView();
+                tabControlObj.QuidicObj.UIObj.PopupFormObj.SetCommandButton();
             }
 
         }
@@ -348,11 +350,11 @@ namespace Quidic
                 // example, deleting row 4 of 5 leaves 4 rows, and row 3 becomes selected.
                 if (currentNum < dgv.RowCount)
                 {
-                    dgv.Rows[currentNum].Selected = true;
+                    dgv.CurrentCell = dgv.Rows[currentNum].Cells[0];
                 }
                 else if (dgv.RowCount > 0)
                 {
-                    dgv.Rows[dgv.RowCount - 1].Selected = true;
+                    dgv.CurrentCell = dgv.Rows[dgv.RowCount - 1].Cells[0];
                 }
 
             }
@@ -392,7 +394,9 @@ namespace Quidic
                 checkBoxObj[0].Enabled = true;
                 checkBoxObj[0].Checked = commandObj.ShowPopup;
                 // Checking a radio button fires TabPageCommand_CheckedChanged, which enables the
-                // matching boxes and writes the same type back.
+                // matching boxes and writes the same type back. A button that is already checked
+                // fires nothing, so it is unchecked first.
+                radioButtonObj[(int)commandObj.CommandType].Checked = false;
                 switch (commandObj.CommandType)
                 {
                     case Command.eCommandType.OpenWeb:
@@ -503,7 +507,7 @@ namespace Quidic
                         appConfig.ListCommandObj[currentNumber - 1] = tmp;
                         // The target row is selected before the rebuild, so that SetDataGridView
                         // remembers that index and restores it after the swap.
-                        dgv.Rows[currentNumber - 1].Selected = true;
+                        dgv.CurrentCell = dgv.Rows[currentNumber - 1].Cells[0];
 
                         SetControlFromConfig();
                         tabControlObj.QuidicObj.UIObj.PopupFormObj.SetCommandButton();
@@ -524,7 +528,7 @@ namespace Quidic
                         var tmp = appConfig.ListCommandObj[currentNumber];
                         appConfig.ListCommandObj[currentNumber] = appConfig.ListCommandObj[currentNumber + 1];
                         appConfig.ListCommandObj[currentNumber + 1] = tmp;
-                        dgv.Rows[currentNumber + 1].Selected = true;
+                        dgv.CurrentCell = dgv.Rows[currentNumber + 1].Cells[0];
 
                         SetControlFromConfig();
                         tabControlObj.QuidicObj.UIObj.PopupFormObj.SetCommandButton();
@@ -541,7 +545,7 @@ namespace Quidic
                 SetControlFromConfig();
 
                 //末尾を選択する
-                dgv.Rows[dgv.Rows.Count - 1].Selected = true;
+                dgv.CurrentCell = dgv.Rows[dgv.Rows.Count - 1].Cells[0];
 
                 // The popup buttons follow list order, so they are rebuilt after any add, delete
                 // or move.

@@ -43,6 +43,8 @@ namespace Quidic
             {
 
             this.quidicObj = quidicObj;
+            // The pages reach the popup through UIObj while the settings window is first shown below.
+            quidicObj.UIObj = this;
 
             configFormObj   = new ConfigForm(quidicObj);
 

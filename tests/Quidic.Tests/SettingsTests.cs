@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Quidic.Tests
+{
+    [Collection("program")]
+    public class SettingsTests
+    {
+        private readonly ProgramFixture program;
+
+        public SettingsTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private TabPage Page(int index)
+        {
+            return program.ConfigFormObj.TabControlObj.TabPages[index];
+        }
+
+        [Fact]
+        public void CommandsTabEditsTheCommandList()
+        {
+            program.Run(() =>
+            {
+                var page = program.ConfigFormObj.TabPageCommandObj;
+                var buttons = Helper.Field<Button[]>(page, "buttonObj");
+                var radios = Helper.Field<RadioButton[]>(page, "radioButtonObj");
+                var list = program.AppConfigObj.ListCommandObj;
+                var popup = program.QuidicObj.UIObj.PopupFormObj;
+                int last = list.Count;
+
+                buttons[2].PerformClick();
+                Assert.Equal(last + 1, list.Count);
+                Assert.Equal(last, page.DGV.SelectedRows[0].Index);
+                Assert.Equal(Command.eCommandType.OpenWeb, list[last].CommandType);
+
+                page.TextBoxObj[0].Text = "echo";
+                radios[1].Checked = true;
+                page.TextBoxObj[3].Text = "/bin/echo";
+                page.TextBoxObj[4].Text = "<word>";
+                Helper.Field<CheckBox[]>(page, "checkBoxObj")[0].Checked = true;
+                var command = list[last];
+                Assert.Equal(new object[] { "echo", "", "●", "プログラムを実行する" }, page.DGV.Rows[last].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+                Assert.Equal(Command.eCommandType.RunExe, command.CommandType);
+                Assert.Equal("/bin/echo", command.ExePath);
+                Assert.Equal("<word>", command.ExeCommand);
+                Assert.True(page.TextBoxObj[3].Enabled);
+                Assert.False(page.TextBoxObj[2].Enabled);
+                Assert.Equal("echo", popup.ButtonObj.Last().Text);
+
+                buttons[0].PerformClick();
+                Assert.Same(command, list[last - 1]);
+                Assert.Equal(last - 1, page.DGV.SelectedRows[0].Index);
+                Assert.Equal("echo", popup.ButtonObj[popup.ButtonObj.Length - 2].Text);
+                buttons[1].PerformClick();
+                Assert.Same(command, list[last]);
+
+                page.SetShortCutKey(new KeyCombination(new List<Keys> { Keys.LControlKey, Keys.Q }));
+                buttons[5].PerformClick();
+                Assert.Empty(command.KeyCombination.listKey);
+                Assert.Equal("", page.TextBoxObj[1].Text);
+
+                buttons[3].PerformClick();
+                Assert.Equal(last, list.Count);
+                Assert.Equal(last - 1, page.DGV.SelectedRows[0].Index);
+                Assert.DoesNotContain("echo", popup.ButtonObj.Select(b => b.Text));
+                page.DGV.CurrentCell = page.DGV.Rows[0].Cells[0];
+            });
+        }
+
+        [Fact]
+        public void ShortcutBoxRecordsTheKeysPressed()
+        {
+            var page = program.ConfigFormObj.TabPageCommandObj;
+            var google = program.AppConfigObj.ListCommandObj[1];
+            program.Run(() =>
+            {
+                page.DGV.CurrentCell = page.DGV.Rows[1].Cells[0];
+                program.ConfigFormObj.Activate();
+                page.TextBoxObj[1].Focus();
+            });
+            try
+            {
+                Assert.True(Helper.WaitFor(() => program.Run(() => page.TextBoxObj[1].Focused)));
+                Helper.PressKeys("ctrl", "q");
+                Assert.Equal("LControlKey + Q", Helper.WaitFor(() => program.Run(() => page.TextBoxObj[1].Text == "" ? null : page.TextBoxObj[1].Text)));
+                Assert.Equal("LControlKey + Q", google.KeyCombination.GetString());
+                Assert.Equal("LControlKey + Q", program.Run(() => page.DGV.Rows[1].Cells[1].Value));
+                Assert.False(program.Run(() => program.QuidicObj.UIObj.PopupFormObj.Visible));
+            }
+            finally
+            {
+                program.Run(() =>
+                {
+                    Helper.Field<Button[]>(page, "buttonObj")[5].PerformClick();
+                    page.DGV.Focus();
+                    page.DGV.CurrentCell = page.DGV.Rows[0].Cells[0];
+                });
+            }
+        }
+
+        [Fact]
+        public void TextRulesTabShowsEachRuleInThePreview()
+        {
+            program.Run(() =>
+            {
+                var checks = Helper.Field<CheckBox[]>(Page(1), "checkBoxObj");
+                var preview = Helper.Field<Label[]>(Page(1), "labelObj")[3];
+                var saved = checks.Select(c => c.Checked).ToArray();
+                foreach (var check in checks)
+                {
+                    check.Checked = false;
+                }
+                Assert.Equal(TabPageString.sampleStr, preview.Text);
+                var expected = new[] { "\"special!?\" is.", "\"special!?\" is", "special!? is", "special is", "special" };
+                for (int i = 0; i < checks.Length; i++)
+                {
+                    checks[i].Checked = true;
+                    Assert.Equal(expected[i], preview.Text);
+                }
+                Assert.True(program.AppConfigObj.TexOnlyCenter);
+                for (int i = 0; i < checks.Length; i++)
+                {
+                    checks[i].Checked = saved[i];
+                }
+            });
+        }
+
+        [Fact]
+        public void OnlyCenterRuleKeepsTheMiddleWord()
+        {
+            program.Run(() =>
+            {
+                var config = program.AppConfigObj;
+                config.TexOnlyCenter = true;
+                try
+                {
+                    Assert.Equal("two", program.QuidicObj.AnalyzerObj.TextProcess("one two three"));
+                    Assert.Equal("word", program.QuidicObj.AnalyzerObj.TextProcess("word "));
+                }
+                finally
+                {
+                    config.TexOnlyCenter = false;
+                }
+            });
+        }
+
+        [Fact]
+        public void RecognitionSizeTabResizesTheAnalyzer()
+        {
+            program.Run(() =>
+            {
+                var radios = Helper.Field<RadioButton[]>(Page(2), "radioButtonObj");
+                radios[0].Checked = true;
+                Assert.Equal(AppConfig.eRecognizeSize.small, program.AppConfigObj.RecognizeSize);
+                Assert.Equal(new[] { 200, 50 }, new[] { program.QuidicObj.AnalyzerObj.Width, program.QuidicObj.AnalyzerObj.Height });
+                radios[1].Checked = true;
+                Assert.Equal(new[] { 400, 100 }, new[] { program.QuidicObj.AnalyzerObj.Width, program.QuidicObj.AnalyzerObj.Height });
+            });
+        }
+
+        [Fact]
+        public void VersionTabShowsTheVersionAndHidesTheDebugButton()
+        {
+            program.Run(() =>
+            {
+                Assert.Equal("ver. 0.02", Helper.Field<Label[]>(Page(3), "labelObj")[1].Text);
+                Assert.False(Helper.Field<Button[]>(Page(3), "buttonObj")[1].Visible);
+            });
+        }
+
+        [Fact]
+        public void HoverWritesHelpForEachPage()
+        {
+            var onMouseMove = typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance);
+            var controls = new Control[]
+            {
+                program.ConfigFormObj.TabPageCommandObj.DGV,
+                Helper.Field<CheckBox[]>(Page(1), "checkBoxObj")[4],
+                Helper.Field<RadioButton[]>(Page(2), "radioButtonObj")[2],
+                Helper.Field<Button[]>(Page(3), "buttonObj")[0],
+            };
+            var expected = new[] { "コマンドの一覧", "中心部分の単語", "高解像度", "公式 Web" };
+            program.Run(() =>
+            {
+                for (int i = 0; i < controls.Length; i++)
+                {
+                    onMouseMove.Invoke(controls[i], new object[] { new MouseEventArgs(MouseButtons.None, 0, 1, 1, 0) });
+                    Assert.Contains(expected[i], program.ConfigFormObj.LabelObj[0].Text);
+                }
+            });
+        }
+
+        [Fact]
+        public void TextBoxSelectsAllWithControlA()
+        {
+            // Controls are made on the program's own thread, as Mono keeps one UI thread.
+            program.Run(() =>
+            {
+                var box = new dorvevia.TextBox { Text = "some word" };
+                var onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                onKeyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.A) });
+                Assert.Equal(0, box.SelectionLength);
+                onKeyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Control | Keys.A) });
+                Assert.Equal(box.Text.Length, box.SelectionLength);
+            });
+        }
+
+        private static byte[] Save(AppConfig config)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new SoapFormatter().Serialize(stream, config);
+                return stream.ToArray();
+            }
+        }
+
+        private static AppConfig Load(byte[] data)
+        {
+            using (var stream = new MemoryStream(data))
+            {
+                return (AppConfig)new SoapFormatter().Deserialize(stream);
+            }
+        }
+
+        [Fact]
+        public void SavedSettingsLoadAsTheyWere()
+        {
+            program.Run(() =>
+            {
+                var config = new AppConfig(program.QuidicObj) { TexOnlyCenter = true, TexLargeToSmall = false, PopupKeyComb = new KeyCombination(new List<Keys> { Keys.RMenu, Keys.F2 }) };
+                config.ListCommandObj[1] = new Command(program.QuidicObj) { Name = "run", CommandType = Command.eCommandType.RunExe, ExePath = "/bin/echo", ExeCommand = "<word> <mouseX>", KeyCombination = new KeyCombination(new List<Keys> { Keys.LControlKey, Keys.Q }) };
+                typeof(AppConfig).GetField("popup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, AppConfig.ePopup.auto_ACOnly);
+                typeof(AppConfig).GetField("recognizeSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, AppConfig.eRecognizeSize.large);
+
+                var loaded = Load(Save(config));
+                Assert.False(loaded.NewCreated);
+                Assert.Equal(program.ConfigFormObj.Bounds, loaded.RectConfigForm);
+                Assert.Equal(AppConfig.ePopup.auto_ACOnly, loaded.Popup);
+                Assert.Equal(AppConfig.eRecognizeSize.large, loaded.RecognizeSize);
+                Assert.True(loaded.PopupKeyComb == config.PopupKeyComb);
+                Assert.Equal(new[] { config.ShowMarker, config.TexLargeToSmall, config.TexRemovePC, config.TexDoubleQuote, config.TexExpress, config.TexOnlyCenter },
+                    new[] { loaded.ShowMarker, loaded.TexLargeToSmall, loaded.TexRemovePC, loaded.TexDoubleQuote, loaded.TexExpress, loaded.TexOnlyCenter });
+                Assert.Equal(config.MarkerColor.ToArgb(), loaded.MarkerColor.ToArgb());
+                Assert.Equal(config.MarkerAlpha, loaded.MarkerAlpha);
+                Func<Command, string> describe = c => string.Join("|", c.Name, c.URL, c.ExePath, c.ExeCommand, c.CommandType, c.KeyCombination.GetString(), c.ShowPopup);
+                Assert.Equal(config.ListCommandObj.Select(describe), loaded.ListCommandObj.Select(describe));
+            });
+        }
+
+        [Fact]
+        public void SettingsFromANewerVersionAreRefused()
+        {
+            string saved = Encoding.UTF8.GetString(program.Run(() => Save(program.AppConfigObj)));
+            string newer = saved.Replace("<minorVer>2</minorVer>", "<minorVer>3</minorVer>");
+            Assert.NotEqual(saved, newer);
+            var e = Record.Exception(() => Load(Encoding.UTF8.GetBytes(newer)));
+            // Mono hands on the exception of the deserializing constructor wrapped.
+            Assert.IsType<SerializationException>(e is TargetInvocationException ? e.InnerException : e);
+        }
+    }
+}
