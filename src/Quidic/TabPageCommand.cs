@@ -343,7 +343,7 @@ namespace Quidic
                 dgv.Rows.Add(r);
             }
 
-            //行の選択を戻す
+            //行の選択を戻す（CurrentCell で選ぶ。Mono では Selected = true だと前の行も選択されたまま残る）
             if (currentNum >= 0)
             {
                 // When the row is gone after a delete, the last row is selected instead. For
