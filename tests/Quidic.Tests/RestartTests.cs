@@ -60,7 +60,19 @@ namespace Quidic.Tests
                 Helper.CloseWindow(window);
             });
             Assert.Contains("<x>60</x>", saved);
-            string edited = saved.Replace(">manual</popup>", ">auto_ACOnly</popup>").Replace("<texOnlyCenter>false", "<texOnlyCenter>true").Replace(">Google</name>", ">Search</name>").Replace(">SendMemorictionary</commandType>", ">RunExe</commandType>");
+            var edits = new[]
+            {
+                new[] { ">manual</popup>", ">auto_ACOnly</popup>" }, new[] { "<texOnlyCenter>false", "<texOnlyCenter>true" },
+                new[] { ">Google</name>", ">Search</name>" }, new[] { ">SendMemorictionary</commandType>", ">RunExe</commandType>" },
+                new[] { ">normal</recognizeSize>", ">large</recognizeSize>" }, new[] { "<showMarker>true", "<showMarker>false" },
+                new[] { "<markerAlpha>0.25", "<markerAlpha>0.5" },
+            };
+            string edited = saved;
+            foreach (var edit in edits)
+            {
+                Assert.Contains(edit[0], edited);
+                edited = edited.Replace(edit[0], edit[1]);
+            }
             File.WriteAllText(ConfigPath, edited);
 
             string savedAgain = RunUntilClosed(window =>

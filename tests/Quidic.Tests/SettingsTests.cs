@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Soap;
-using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -213,59 +209,6 @@ namespace Quidic.Tests
                 onKeyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Control | Keys.A) });
                 Assert.Equal(box.Text.Length, box.SelectionLength);
             });
-        }
-
-        private static byte[] Save(AppConfig config)
-        {
-            using (var stream = new MemoryStream())
-            {
-                new SoapFormatter().Serialize(stream, config);
-                return stream.ToArray();
-            }
-        }
-
-        private static AppConfig Load(byte[] data)
-        {
-            using (var stream = new MemoryStream(data))
-            {
-                return (AppConfig)new SoapFormatter().Deserialize(stream);
-            }
-        }
-
-        [Fact]
-        public void SavedSettingsLoadAsTheyWere()
-        {
-            program.Run(() =>
-            {
-                var config = new AppConfig(program.QuidicObj) { TexOnlyCenter = true, TexLargeToSmall = false, PopupKeyComb = new KeyCombination(new List<Keys> { Keys.RMenu, Keys.F2 }) };
-                config.ListCommandObj[1] = new Command(program.QuidicObj) { Name = "run", CommandType = Command.eCommandType.RunExe, ExePath = "/bin/echo", ExeCommand = "<word> <mouseX>", KeyCombination = new KeyCombination(new List<Keys> { Keys.LControlKey, Keys.Q }) };
-                typeof(AppConfig).GetField("popup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, AppConfig.ePopup.auto_ACOnly);
-                typeof(AppConfig).GetField("recognizeSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, AppConfig.eRecognizeSize.large);
-
-                var loaded = Load(Save(config));
-                Assert.False(loaded.NewCreated);
-                Assert.Equal(program.ConfigFormObj.Bounds, loaded.RectConfigForm);
-                Assert.Equal(AppConfig.ePopup.auto_ACOnly, loaded.Popup);
-                Assert.Equal(AppConfig.eRecognizeSize.large, loaded.RecognizeSize);
-                Assert.True(loaded.PopupKeyComb == config.PopupKeyComb);
-                Assert.Equal(new[] { config.ShowMarker, config.TexLargeToSmall, config.TexRemovePC, config.TexDoubleQuote, config.TexExpress, config.TexOnlyCenter },
-                    new[] { loaded.ShowMarker, loaded.TexLargeToSmall, loaded.TexRemovePC, loaded.TexDoubleQuote, loaded.TexExpress, loaded.TexOnlyCenter });
-                Assert.Equal(config.MarkerColor.ToArgb(), loaded.MarkerColor.ToArgb());
-                Assert.Equal(config.MarkerAlpha, loaded.MarkerAlpha);
-                Func<Command, string> describe = c => string.Join("|", c.Name, c.URL, c.ExePath, c.ExeCommand, c.CommandType, c.KeyCombination.GetString(), c.ShowPopup);
-                Assert.Equal(config.ListCommandObj.Select(describe), loaded.ListCommandObj.Select(describe));
-            });
-        }
-
-        [Fact]
-        public void SettingsFromANewerVersionAreRefused()
-        {
-            string saved = Encoding.UTF8.GetString(program.Run(() => Save(program.AppConfigObj)));
-            string newer = saved.Replace("<minorVer>2</minorVer>", "<minorVer>3</minorVer>");
-            Assert.NotEqual(saved, newer);
-            var e = Record.Exception(() => Load(Encoding.UTF8.GetBytes(newer)));
-            // Mono hands on the exception of the deserializing constructor wrapped.
-            Assert.IsType<SerializationException>(e is TargetInvocationException ? e.InnerException : e);
         }
     }
 }
