@@ -17,7 +17,6 @@ namespace Quidic {
 
 		private Quidic owner;
 		private Timer timerObj;
-		private bool enable;
 		private Point lastPosition;
 		private DateTime lastMoveTime;
 		private bool rested; // 止まった後の処理を済ませたか
@@ -25,11 +24,8 @@ namespace Quidic {
 		private List<DateTime> listClickTime;
 
 		public bool Enable {
-			get { return enable; }
-			set {
-				enable = value;
-				timerObj.Enabled = value;
-			}
+			get { return timerObj.Enabled; }
+			set { timerObj.Enabled = value; }
 		}
 
 		public MouseTracker(Quidic owner) {
