@@ -305,7 +305,10 @@ namespace Quidic {
 		private void ScreenCapture(out Bitmap bmp, int mouseX, int mouseY) {
 			bmp = new Bitmap(width, height);
 			Graphics g = Graphics.FromImage(bmp);
-			g.CopyFromScreen(new Point(mouseX - (int)(width * 0.5), mouseY - (int)(height * 0.5)), new Point(0, 0), bmp.Size);
+			// 画面からはみ出した部分はコピーせずに残す
+			Point origin = new Point(mouseX - (int)(width * 0.5), mouseY - (int)(height * 0.5));
+			Rectangle part = Rectangle.Intersect(new Rectangle(origin, bmp.Size), System.Windows.Forms.SystemInformation.VirtualScreen);
+			g.CopyFromScreen(part.Location, new Point(part.X - origin.X, part.Y - origin.Y), part.Size);
 			g.Dispose();
 		}
 

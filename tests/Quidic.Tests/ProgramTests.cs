@@ -54,6 +54,26 @@ namespace Quidic.Tests
         }
 
         [Fact]
+        public void WordWhoseCaptureReachesPastTheScreenEdgeIsRead()
+        {
+            var marker = program.QuidicObj.UIObj.MarkerFormObj;
+            int shift = 150 - program.WordPoint.X;
+            var point = new Point(program.WordPoint.X + shift, program.WordPoint.Y);
+            program.Run(() => program.WordForm.Left += shift);
+            try
+            {
+                Helper.RestPointerOn(point);
+                Assert.True(Helper.WaitFor(() => program.Run(() => marker.Visible && marker.Bounds.Contains(point))));
+                Rectangle rect;
+                Assert.Equal("word", program.Run(() => program.QuidicObj.AnalyzerObj.Analyze(point.X, point.Y, out rect)));
+            }
+            finally
+            {
+                program.Run(() => { marker.Hide(); program.WordForm.Left -= shift; });
+            }
+        }
+
+        [Fact]
         public void PopupButtonRunsItsCommandOnTheWordAndHides()
         {
             string output = Path.Combine(program.Folder, "popup.txt");
