@@ -87,6 +87,8 @@ namespace Quidic
             if (disposing)
             {
                 mtx.Dispose();
+                // 待ち受けを止める（Mono では止めないと待ち受けスレッドが残り、終了しないことがある）
+                ChannelServices.UnregisterChannel(ChannelServices.GetChannel("ipc"));
             }
 
             disposed = true;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Channels;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -72,7 +71,6 @@ namespace Quidic.Tests
         {
             Run(() => ConfigFormObj.Close());
             thread.Join(20000);
-            ChannelServices.UnregisterChannel(ChannelServices.GetChannel("ipc"));
         }
     }
 
