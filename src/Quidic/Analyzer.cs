@@ -308,8 +308,15 @@ namespace Quidic {
 			// 画面からはみ出した部分はコピーせずに残す
 			Point origin = new Point(mouseX - (int)(width * 0.5), mouseY - (int)(height * 0.5));
 			Rectangle part = Rectangle.Intersect(new Rectangle(origin, bmp.Size), System.Windows.Forms.SystemInformation.VirtualScreen);
-			g.CopyFromScreen(part.Location, new Point(part.X - origin.X, part.Y - origin.Y), part.Size);
-			g.Dispose();
+			try {
+				g.CopyFromScreen(part.Location, new Point(part.X - origin.X, part.Y - origin.Y), part.Size);
+			} catch {
+				// コピーできなかったときは作ったビットマップも捨てる
+				bmp.Dispose();
+				throw;
+			} finally {
+				g.Dispose();
+			}
 		}
 
 		/// <summary>

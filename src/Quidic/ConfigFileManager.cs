@@ -46,7 +46,7 @@ namespace Quidic {
 		private bool disposed;
 
 		~ConfigFileManager() {
-			this.Dispose();
+			this.Dispose(false);
 		}
 
 		protected virtual void Dispose(bool disposing) {
@@ -54,9 +54,12 @@ namespace Quidic {
 				return;
 			}
 
-			SoapFormatter formatter = new SoapFormatter();
-			using (Stream stream = new FileStream("Config.xml", FileMode.Create)) {
-				formatter.Serialize(stream, this.appConfigObj);
+			// 設定の保存は明示的な Dispose のときだけ行う
+			if (disposing) {
+				SoapFormatter formatter = new SoapFormatter();
+				using (Stream stream = new FileStream("Config.xml", FileMode.Create)) {
+					formatter.Serialize(stream, this.appConfigObj);
+				}
 			}
 			GC.SuppressFinalize(this);
 

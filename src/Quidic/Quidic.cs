@@ -197,7 +197,13 @@ namespace Quidic
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // == と同じく、キーの順序によらない値にする
+            int hash = 0;
+            foreach (var k in listKey)
+            {
+                hash ^= (int)k;
+            }
+            return hash;
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)

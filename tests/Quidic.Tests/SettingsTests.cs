@@ -70,6 +70,12 @@ namespace Quidic.Tests
                 Assert.Equal(last - 1, page.DGV.SelectedRows[0].Index);
                 Assert.DoesNotContain("echo", popup.ButtonObj.Select(b => b.Text));
                 page.DGV.CurrentCell = page.DGV.Rows[0].Cells[0];
+
+                // With no row selected the boxes are disabled; a row of the type still checked enables them again.
+                page.DGV.ClearSelection();
+                Assert.False(page.TextBoxObj[2].Enabled);
+                page.DGV.Rows[0].Selected = true;
+                Assert.True(page.TextBoxObj[2].Enabled);
             });
         }
 
