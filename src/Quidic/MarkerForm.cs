@@ -24,7 +24,7 @@ namespace Quidic
         // 表示してもフォーカスを奪わない
         protected override bool ShowWithoutActivation { get { return true; } }
 
-        public void ShowMaker(Rectangle rect)
+        public void ShowMarker(Rectangle rect)
         {
             Bounds = rect;
             Show();

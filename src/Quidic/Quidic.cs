@@ -38,10 +38,9 @@ namespace Quidic
             Application.SetCompatibleTextRenderingDefault(false);
 
             bool created;
-            string mutexName = "Quidic";
             // The named semaphore acts as a system-wide single-instance guard. It stays open for
             // the whole run, and created is false when another process already holds the name.
-            using (new Semaphore(initialCount: 1, maximumCount: 1, name: mutexName, createdNew: out created))
+            using (new Semaphore(1, 1, "Quidic", out created))
             {
                 if (!created)
                 {
@@ -61,7 +60,7 @@ namespace Quidic
 
         private Quidic()
         {
-            configFileManagerObj = new ConfigFileManager(quidicObj: this);
+            configFileManagerObj = new ConfigFileManager(this);
             int recognizeWidth;
             int recognizeHeight;
             // The configuration must be loaded first because the Analyzer takes its recognition
@@ -69,7 +68,7 @@ namespace Quidic
             configFileManagerObj.AppConfigObj.GetRecognizeSize(configFileManagerObj.AppConfigObj.RecognizeSize, out recognizeWidth, out recognizeHeight);
             AnalyzerObj = new Analyzer(this, recognizeWidth, recognizeHeight);
 
-            mouseTrackerObj = new MouseTracker(owner: this);
+            mouseTrackerObj = new MouseTracker(this);
             configFileManagerObj.AppConfigObj.SetMouseTracker();
             uiObj = new UI(this);
             keyBoardObj = new KeyBoard(this);
@@ -108,8 +107,8 @@ namespace Quidic
         {
             // The marker is hidden on every shortcut, even when no text is found.
             uiObj.MarkerFormObj.Hide();
-            int mouseX = System.Windows.Forms.Cursor.Position.X;
-            int mouseY = System.Windows.Forms.Cursor.Position.Y;
+            int mouseX = Cursor.Position.X;
+            int mouseY = Cursor.Position.Y;
 
             Rectangle showMarkerRect;
             string analyzedMessage = AnalyzerObj.Analyze(mouseX, mouseY, out showMarkerRect);
@@ -140,14 +139,14 @@ namespace Quidic
 
         public void ShowMarker(int mouseX, int mouseY)
         {
-            bool flag;
-            Rectangle result = AnalyzerObj.AnalyzeRect(mouseX, mouseY, out flag);
+            bool enable;
+            Rectangle rect = AnalyzerObj.AnalyzeRect(mouseX, mouseY, out enable);
             // When no area is found, the marker is left unchanged.
-            if (!flag)
+            if (!enable)
             {
                 return;
             }
-            this.uiObj.MarkerFormObj.ShowMaker(result);
+            this.uiObj.MarkerFormObj.ShowMarker(rect);
         }
 
         public void ShowPopup(int mouseX, int mouseY)
