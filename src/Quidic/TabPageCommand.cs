@@ -138,7 +138,7 @@ namespace Quidic
 
             //raioButton の作成
             radioButtonObj = new RadioButton[3];
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < radioButtonObj.Length; i++)
             {
                 radioButtonObj[i] = new RadioButton();
                 radioButtonObj[i].Parent = groupBoxObj[0];
@@ -186,7 +186,7 @@ namespace Quidic
             for(int i=0;i<checkBoxObj.Length;i++)
             {
                 checkBoxObj[i] = new CheckBox();
-                checkBoxObj[i].CheckedChanged += TabPageCommand_CheckedChanged1;
+                checkBoxObj[i].CheckedChanged += TabPageCommand_CheckBoxCheckedChanged;
                 checkBoxObj[i].MouseMove += TabPageCommand_MouseMove;
             }
             checkBoxObj[0].Parent = this;
@@ -231,7 +231,7 @@ namespace Quidic
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void TabPageCommand_CheckedChanged1(object sender, EventArgs e)
+        private void TabPageCommand_CheckBoxCheckedChanged(object sender, EventArgs e)
         {
             // If no row is selected this is null, and the ShowPopup write below throws; the box is
             // only disabled in that state, not guarded.
@@ -254,7 +254,6 @@ namespace Quidic
         public void SetShortCutKey(KeyCombination keyCombinationObj)
         {
             GetCommandFromDGV().KeyCombination = keyCombinationObj;
-            return;
         }
 
         /// <summary>
@@ -299,8 +298,6 @@ namespace Quidic
         /// </summary>
         public void SetControlFromConfig()
         {
-            var appConfig = tabControlObj.QuidicObj.ConfigFileManagerObj.AppConfigObj;
-
             // DataGridView の中身を削除＆再表示
             SetDataGridView();
 
@@ -417,7 +414,7 @@ namespace Quidic
             {
                 // Clears and disables all five text boxes, including the URL and path boxes. The
                 // radio buttons keep their last state.
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < textBoxObj.Length; i++)
                 {
                     textBoxObj[i].Enabled = false;
                     textBoxObj[i].Text = "";
@@ -434,7 +431,6 @@ namespace Quidic
         /// <param name="e"></param>
         private void TabPageCommand_CheckedChanged(object sender, EventArgs e)
         {
-            var appConfig = tabControlObj.QuidicObj.ConfigFileManagerObj.AppConfigObj;
             var commandData = GetCommandFromDGV();
 
             //周辺のテキストボックスの編集可否を切り替える

@@ -74,10 +74,9 @@ namespace Quidic
         public void SetControl()
         {
             var appConfig = tabControlObj.QuidicObj.ConfigFileManagerObj.AppConfigObj;
-            AppConfig.eRecognizeSize recognizeSize = appConfig.RecognizeSize;
 
             // A size not listed here leaves every button unchecked.
-            switch (recognizeSize)
+            switch (appConfig.RecognizeSize)
             {
                 case AppConfig.eRecognizeSize.small:
                     radioButtonObj[0].Checked = true;
@@ -99,24 +98,20 @@ namespace Quidic
         private void TabPageRecognize_CheckedChanged(object sender, EventArgs e)
         {
             var appConfig = tabControlObj.QuidicObj.ConfigFileManagerObj.AppConfigObj;
-            AppConfig.eRecognizeSize recognizeSize;
             // The button being unchecked also fires CheckedChanged. Both events set the value of
             // their own button, and the newly checked button's event fires last, so its value
             // stays.
             if (sender == radioButtonObj[0])
             {
-                recognizeSize = AppConfig.eRecognizeSize.small;
-                appConfig.RecognizeSize = recognizeSize;
+                appConfig.RecognizeSize = AppConfig.eRecognizeSize.small;
             }
             if (sender == radioButtonObj[1])
             {
-                recognizeSize = AppConfig.eRecognizeSize.normal;
-                appConfig.RecognizeSize = recognizeSize;
+                appConfig.RecognizeSize = AppConfig.eRecognizeSize.normal;
             }
             if (sender == radioButtonObj[2])
             {
-                recognizeSize = AppConfig.eRecognizeSize.large;
-                appConfig.RecognizeSize = recognizeSize;
+                appConfig.RecognizeSize = AppConfig.eRecognizeSize.large;
             }
         }
     }
