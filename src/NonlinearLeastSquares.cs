@@ -59,7 +59,7 @@ class NonlinearLeastSquares
                 for (int k = 0; k < x.Count(); k++)
                 {
                     // For n = 2 this gives [[count, Σx], [Σx, Σx²]].
-                    a[i, j] += Math.Pow(x[k], (double)(i + j));
+                    a[i, j] += Math.Pow(x[k], i + j);
                 }
             }
         }
@@ -70,7 +70,7 @@ class NonlinearLeastSquares
             for (int j = 0; j < x.Count(); j++)
             {
                 // For n = 2 column n becomes [Σy, Σxy].
-                a[i, n] += Math.Pow(x[j], (double)(i)) * y[j];
+                a[i, n] += Math.Pow(x[j], i) * y[j];
             }
         }
 
@@ -158,7 +158,7 @@ class NonlinearLeastSquares
         for (int i = 0; i < n; i++)
         {
             // With xx = {1, 2}, GetValue(3) returns 1 + 2·3 = 7.
-            dAns += this.xx[i] * Math.Pow(InputX, (double)(i));
+            dAns += this.xx[i] * Math.Pow(InputX, i);
         }
 
         return dAns;

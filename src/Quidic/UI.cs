@@ -40,8 +40,7 @@ namespace Quidic
         }
 
         public UI(Quidic quidicObj)
-            {
-
+        {
             this.quidicObj = quidicObj;
             // The pages reach the popup through UIObj while the settings window is first shown below.
             quidicObj.UIObj = this;
