@@ -92,7 +92,7 @@ namespace Quidic
             buttonObj[2].Text = "追加(&A)";
             buttonObj[2].Location = new Point(380, 80);
             buttonObj[2].Size = new Size(80, 25);
-            buttonObj[3].Text = "削除(&R)";
+            buttonObj[3].Text = "削除(&D)";
             buttonObj[3].Location = new Point(380, 110);
             buttonObj[3].Size = new Size(80, 25);
 

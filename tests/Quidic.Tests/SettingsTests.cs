@@ -98,6 +98,16 @@ namespace Quidic.Tests
                 Assert.Equal("LControlKey + Q", google.KeyCombination.GetString());
                 Assert.Equal("LControlKey + Q", program.Run(() => page.DGV.Rows[1].Cells[1].Value));
                 Assert.False(program.Run(() => program.QuidicObj.UIObj.PopupFormObj.Visible));
+
+                // Alt+R is recorded, and no button's access key deletes the command.
+                int count = program.AppConfigObj.ListCommandObj.Count;
+                var box = program.Run(() => page.TextBoxObj[1].PointToScreen(new System.Drawing.Point(5, 5)));
+                Helper.Xdotool($"mousemove {box.X} {box.Y}");
+                Helper.PressKeys("alt", "r");
+                Assert.True(Helper.WaitFor(() => program.Run(() => page.TextBoxObj[1].Text == "LMenu + R")));
+                Assert.Equal(count, program.AppConfigObj.ListCommandObj.Count);
+                Assert.Equal("LMenu + R", google.KeyCombination.GetString());
+                Assert.Equal("LMenu + R", program.Run(() => page.DGV.Rows[1].Cells[1].Value));
             }
             finally
             {
