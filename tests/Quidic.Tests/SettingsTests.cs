@@ -99,7 +99,7 @@ namespace Quidic.Tests
                 Assert.Equal("LControlKey + Q", program.Run(() => page.DGV.Rows[1].Cells[1].Value));
                 Assert.False(program.Run(() => program.QuidicObj.UIObj.PopupFormObj.Visible));
 
-                // Alt+R is recorded, and no button's access key deletes the command.
+                // With the pointer on the box, as after a click, Alt+R reaches the form too: it is recorded, and no access key deletes the command.
                 int count = program.AppConfigObj.ListCommandObj.Count;
                 var box = program.Run(() => page.TextBoxObj[1].PointToScreen(new System.Drawing.Point(5, 5)));
                 Helper.Xdotool($"mousemove {box.X} {box.Y}");
